@@ -84,6 +84,20 @@ namespace UnityStandIn
             Screen.height = height;
         }
 
+        // Sets a serialized field by name, public or private, as the inspector does.
+        public static void Set(object target, string field, object value)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
+                    | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                if (f == null) continue;
+                f.SetValue(target, value);
+                return;
+            }
+            throw new ArgumentException($"{target.GetType().Name} has no field '{field}'.");
+        }
+
         public static bool QuitRequested => Application.quitRequested;
 
         public static IReadOnlyList<string> Logs => Debug.lines;

@@ -1,0 +1,2 @@
+// The stand-in for Unity is one global world, so the tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
