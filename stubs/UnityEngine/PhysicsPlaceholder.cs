@@ -1,8 +1,0 @@
-namespace UnityEngine
-{
-    public static class Physics
-    {
-        internal static void Simulate(float dt) { }
-        internal static void Reset() { }
-    }
-}
