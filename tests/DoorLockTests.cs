@@ -202,6 +202,7 @@ public class DoorLockTests
         Host.Seconds(1.2f);
         Assert.Equal("OPEN", keypadDisplay.text);
         // Without lockAfterOpen the keypad still takes input after the door opened.
+        PressWithE(buttons[10]);
         PressWithE(buttons[7]);
         Assert.Equal("*", keypadDisplay.text);
     }
