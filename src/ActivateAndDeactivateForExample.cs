@@ -31,6 +31,7 @@ public class ActivateAndDeactivateForExample : MonoBehaviour
             yield return new WaitForSeconds(1f);
             for (int i = 0; i < 3; i++)
                 objects[i].SetActive(false);
+            yield return new WaitForSeconds(1f);
         }
     }
 }
