@@ -50,6 +50,7 @@ namespace UnityEngine.SceneManagement
             Engine.DestroyAll(keepMarked: true);
             active = new Scene { name = buildScenes[index].name, buildIndex = index };
             Engine.Build(buildScenes[index].build);
+            Engine.DestroyDue();
         }
 
         internal static void Reset()

@@ -261,10 +261,17 @@ namespace UnityEngine
 
         static void EndOfFrame()
         {
+            DestroyDue();
+            SceneManager.LoadPending();
+        }
+
+        // Runs the Destroy calls that are due; a scene load runs it too, so objects destroyed in
+        // their Awake are gone before the next frame starts them.
+        internal static void DestroyDue()
+        {
             var due = destroyQueue.Where(d => d.due <= Time.time).ToList();
             destroyQueue.RemoveAll(d => d.due <= Time.time);
             foreach (var (target, _) in due) DestroyNow(target);
-            SceneManager.LoadPending();
         }
 
         // ---- Coroutines and Invoke ----
