@@ -404,6 +404,7 @@ public class GolemEnemyAI : MonoBehaviour, IDamageable
         if (state == State.Downed || state == State.Dead) return;
         if (!lostLeftHand || !lostRightHand) return;
 
+        if (state == State.AttackLocked) EndAttackLock();
         state = State.Disarmed;
         disarmedRecoverAt = Time.time + disarmedRecoverDelay;
 
@@ -412,7 +413,7 @@ public class GolemEnemyAI : MonoBehaviour, IDamageable
             agent.isStopped = false;
             agent.ResetPath();
 
-            savedUpdateRotation_Disarmed = agent.updateRotation;
+            if (!disarmedRotationOverride) savedUpdateRotation_Disarmed = agent.updateRotation;
             agent.updateRotation = false; // we handle facing manually
             disarmedRotationOverride = true;
 
@@ -661,6 +662,7 @@ public class GolemEnemyAI : MonoBehaviour, IDamageable
 
     void EnterDowned()
     {
+        if (state == State.AttackLocked) EndAttackLock();
         state = State.Downed;
 
         if (agent != null)

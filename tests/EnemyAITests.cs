@@ -161,6 +161,9 @@ public class EnemyAITests
         // gets every limb back.
         Until(() => Host.TriggerCount(golemAnim, "Revive") == 1);
         Assert.InRange(Time.time - lastHit, golem.disarmedRecoverDelay, golem.disarmedRecoverDelay + 0.05f);
+        // The hand was lost during an attack lock and each later hit entered the mode again; the
+        // agent turns the golem again after.
+        Assert.True(golem.GetComponent<NavMeshAgent>().updateRotation);
         Host.Seconds(1f);
         for (int i = 0; i < 4; i++) Assert.Equal(1f, Scale(i), 3);
     }
