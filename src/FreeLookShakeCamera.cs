@@ -63,7 +63,7 @@ public class FreeLookShakeCamera : MonoBehaviour
             {
                 Vector3 n = offset.normalized;
                 pitch = Mathf.Asin(n.y) * Mathf.Rad2Deg;
-                yaw = Mathf.Atan2(n.x, n.z) * Mathf.Rad2Deg;
+                yaw = Mathf.Atan2(-n.x, -n.z) * Mathf.Rad2Deg;
             }
         }
     }
