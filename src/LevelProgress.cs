@@ -482,10 +482,9 @@ public class LevelProgress : MonoBehaviour
             return;
         }
 
-        playerController.SetSide(sideIndex, false);
-
         playerController.transform.position = spawn.position;
         playerController.transform.rotation = spawn.rotation;
+        playerController.SetSide(sideIndex, false);
 
         // Velocity is cleared after the move, so no momentum from before the hit carries over.
         playerController.ResetVelocity();
