@@ -31,8 +31,16 @@ namespace UnityEngine
 
         public bool CompareTag(string tag) => owner.CompareTag(tag);
 
-        // True when the component itself is switched on (Behaviour, Collider and Renderer override it).
-        internal virtual bool SelfEnabled => true;
+        // Whether the component itself is switched on; Behaviour, Collider and Renderer show it as
+        // their enabled property.
+        internal bool SelfEnabled { get; set; } = true;
+
+        internal void SetEnabled(bool value)
+        {
+            if (SelfEnabled == value) return;
+            SelfEnabled = value;
+            Engine.RefreshLive(this);
+        }
 
         // Per-frame work of the stand-in's own components, run after the scripts' Update.
         internal virtual void EngineUpdate() { }
@@ -49,24 +57,13 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        bool enabledFlag = true;
-
         public bool enabled
         {
-            get => enabledFlag;
-            set
-            {
-                if (enabledFlag == value) return;
-                enabledFlag = value;
-                Engine.RefreshLive(this);
-            }
+            get => SelfEnabled;
+            set => SetEnabled(value);
         }
 
-        internal override bool SelfEnabled => enabledFlag;
-
-        internal void SetEnabledSilently(bool value) => enabledFlag = value;
-
-        public bool isActiveAndEnabled => !isDestroyed && enabledFlag && gameObject.activeInHierarchy;
+        public bool isActiveAndEnabled => !isDestroyed && SelfEnabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour

@@ -495,7 +495,7 @@ namespace UnityEngine
                 if (t == typeof(Behaviour) || t == typeof(Transform)) break;
                 CopyDeclaredFields(t, from, to, map, 0);
             }
-            if (from is Behaviour fb) ((Behaviour)to).SetEnabledSilently(fb.enabled);
+            to.SelfEnabled = from.SelfEnabled;
         }
 
         static void CopyDeclaredFields(Type t, object from, object to, Dictionary<Object, Object> map, int depth)

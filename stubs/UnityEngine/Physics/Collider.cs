@@ -7,20 +7,11 @@ namespace UnityEngine
 {
     public abstract class Collider : Component
     {
-        bool enabledFlag = true;
-
         public bool enabled
         {
-            get => enabledFlag;
-            set
-            {
-                if (enabledFlag == value) return;
-                enabledFlag = value;
-                Engine.RefreshLive(this);
-            }
+            get => SelfEnabled;
+            set => SetEnabled(value);
         }
-
-        internal override bool SelfEnabled => enabledFlag;
 
         public bool isTrigger { get; set; }
 

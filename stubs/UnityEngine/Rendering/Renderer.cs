@@ -8,21 +8,13 @@ namespace UnityEngine
     // Abstract here as Unity never lets a bare Renderer be added: a scene adds a MeshRenderer.
     public abstract class Renderer : Component
     {
-        bool enabledFlag = true;
         Dictionary<int, Color> blockColors = new Dictionary<int, Color>();
 
         public bool enabled
         {
-            get => enabledFlag;
-            set
-            {
-                if (enabledFlag == value) return;
-                enabledFlag = value;
-                Engine.RefreshLive(this);
-            }
+            get => SelfEnabled;
+            set => SetEnabled(value);
         }
-
-        internal override bool SelfEnabled => enabledFlag;
 
         public Material sharedMaterial { get; set; }
 
