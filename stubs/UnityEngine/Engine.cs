@@ -427,13 +427,12 @@ namespace UnityEngine
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             var sourceRoot = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<Object, Object>();
-            var made = new List<GameObject>();
             GameObject root;
 
             deferDepth++;
             try
             {
-                root = CopyObject(sourceRoot, map, made);
+                root = CopyObject(sourceRoot, map);
                 root.name = sourceRoot.name + "(Clone)";
                 foreach (var pair in map.ToArray())
                     if (pair.Key is Component from) CopyFields(from, (Component)pair.Value, map);
@@ -462,11 +461,10 @@ namespace UnityEngine
             return map[original];
         }
 
-        static GameObject CopyObject(GameObject source, Dictionary<Object, Object> map, List<GameObject> made)
+        static GameObject CopyObject(GameObject source, Dictionary<Object, Object> map)
         {
             var go = new GameObject(source.name) { tag = source.tag, layer = source.layer };
             go.activeFlag = source.activeFlag;
-            made.Add(go);
             map[source] = go;
             if (source.transform is RectTransform) go.AddComponent<RectTransform>();
             map[source.transform] = go.transform;
@@ -480,7 +478,7 @@ namespace UnityEngine
             }
             foreach (var child in source.transform.children.ToArray())
             {
-                var childCopy = CopyObject(child.gameObject, map, made);
+                var childCopy = CopyObject(child.gameObject, map);
                 childCopy.transform.SetParent(go.transform, false);
             }
             return go;
