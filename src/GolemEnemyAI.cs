@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
 
@@ -752,10 +753,11 @@ public class GolemEnemyAI : MonoBehaviour, IDamageable
         SpawnVfx(meleeVfxPrefab, hitPoint.position);
 
         Collider[] hits = Physics.OverlapSphere(hitPoint.position, meleeHitRadius, playerMask, QueryTriggerInteraction.Ignore);
+        var damaged = new HashSet<IDamageable> { this }; // never itself, each target once
         foreach (var c in hits)
         {
             var dmg = c.GetComponentInParent<IDamageable>();
-            if (dmg != null) dmg.TakeDamage(meleeDamage);
+            if (dmg != null && damaged.Add(dmg)) dmg.TakeDamage(meleeDamage);
         }
     }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public class GolemSnowball : MonoBehaviour
@@ -51,10 +52,11 @@ public class GolemSnowball : MonoBehaviour
     private void ExplodeHit()
     {
         var cols = Physics.OverlapSphere(transform.position, hitRadius, hitMask, QueryTriggerInteraction.Ignore);
+        var damaged = new HashSet<IDamageable>(); // each target once, however many colliders it has
         foreach (var col in cols)
         {
             var dmg = col.GetComponentInParent<IDamageable>();
-            if (dmg != null) dmg.TakeDamage(damage);
+            if (dmg != null && damaged.Add(dmg)) dmg.TakeDamage(damage);
         }
 
         Destroy(gameObject);

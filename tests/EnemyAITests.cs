@@ -211,6 +211,10 @@ public class EnemyAITests
     public void GolemAttackEventsNeedTheHandAndAStandingGolem()
     {
         GolemScene(new Vector3(0f, 0f, 2f));
+        // The default all-layers mask and a second collider on Santa: a swing or a snowball
+        // damages her once and never the golem itself.
+        golem.playerMask = ~0;
+        santa.gameObject.AddComponent<SphereCollider>().center = Vector3.up;
         golem.TakeDamage(20f); // the left hand is lost
         golem.AnimEvent_MeleeHitLeft();
         golem.AnimEvent_SpawnSnowLeft();
@@ -222,6 +226,7 @@ public class EnemyAITests
         Assert.Equal(1, Snowballs);
         Until(() => Snowballs == 0, 1f);
         Assert.Equal(78f, santa.currentHealth);
+        Assert.Equal(1, Host.TriggerCount(golemAnim, "Hit"));
 
         // Downed (at zero health every limb is lost too): neither hand does anything.
         golem.TakeDamage(80f);
