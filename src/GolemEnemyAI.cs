@@ -241,7 +241,7 @@ public class GolemEnemyAI : MonoBehaviour, IDamageable
                 roamTimer = Random.Range(roamWaitMin, roamWaitMax);
 
                 agent.isStopped = false;
-                agent.speed = walkSpeed;
+                ApplyLegSpeed();
                 agent.SetDestination(roamTarget);
             }
         }
@@ -262,7 +262,8 @@ public class GolemEnemyAI : MonoBehaviour, IDamageable
 
         agent.isStopped = false;
         agent.SetDestination(player.position);
-        agent.speed = dist > runWhenDistanceGreaterThan ? runSpeed : walkSpeed;
+        if (!(lostLeftLeg ^ lostRightLeg)) // on one leg it keeps ApplyLegSpeed's limping speed
+            agent.speed = dist > runWhenDistanceGreaterThan ? runSpeed : walkSpeed;
     }
 
     // ---------------- attacks ----------------

@@ -77,8 +77,18 @@ public class GolemPartsScaler : MonoBehaviour
 
     public void SetPartVisible(SantaPartType part, bool visible)
     {
-        Vector3 scale = visible ? GetDefaultScale(part) : Vector3.zero;
-        SetPartTargetScale(part, scale);
+        if (!visible)
+        {
+            SetPartTargetScale(part, Vector3.zero);
+            return;
+        }
+
+        // Each bone back to its own default scale (a part may have several bones).
+        for (int i = 0; i < bones.Count; i++)
+        {
+            if (bones[i].bone != null && bones[i].part == part)
+                target[bones[i].bone] = bones[i].defaultScale;
+        }
     }
 
     public void SetPartTargetScale(SantaPartType part, Vector3 scale)

@@ -236,6 +236,42 @@ public class EnemyAITests
         Assert.Equal(0, Snowballs);
     }
 
+    [Fact]
+    public void GolemLimpsOnOneLegAndLeavesAnAttackLockWhenDisarmedOrDowned()
+    {
+        GolemScene(new Vector3(0f, 0f, 17f));
+        var agent = golem.GetComponent<NavMeshAgent>();
+        golemAnim.applyRootMotion = true;
+        // A second left leg bone with its own default scale.
+        var leg2 = new GameObject("LeftLegBone2").transform;
+        leg2.SetParent(golem.transform);
+        golem.partsScaler.bones.Add(new GolemPartsScaler.PartBone { part = SantaPartType.LeftLeg, bone = leg2, defaultScale = Vector3.one * 2f });
+
+        // One leg lost (at 95 % here): it chases Santa at the limping speed, not at runSpeed.
+        golem.loseLeg1At = 0.95f;
+        golem.TakeDamage(5f);
+        Host.Seconds(1f);
+        Assert.InRange(golem.transform.position.z, 1.3f, 1.5f);
+
+        // The second hand is lost during a snow attack lock (agent rotation and root motion off):
+        // both are on again when it recovers.
+        golem.TakeDamage(15f);
+        Until(() => Attacks == 1);
+        golem.TakeDamage(20f);
+        Until(() => Host.TriggerCount(golemAnim, "Revive") == 1);
+        Assert.True(agent.updateRotation && golemAnim.applyRootMotion);
+
+        // Without disarmed mode, lethal damage during an attack lock: the same once revived.
+        golem.enableDisarmedMode = false;
+        Until(() => Attacks == 2);
+        golem.TakeDamage(100f);
+        Until(() => Host.TriggerCount(golemAnim, "Revive") == 2);
+        Assert.True(agent.updateRotation && golemAnim.applyRootMotion);
+        Host.Seconds(1f);
+        Assert.Equal(2f, leg2.localScale.x, 2); // each bone back to its own default
+        Assert.Equal(1f, Scale(2), 2);
+    }
+
     // ---- Job 32: EnemyAI ----
 
     static EnemyAI enemy;
