@@ -504,6 +504,8 @@ public class RocketAttackAbility : MonoBehaviour
 
     void OnRocketFinished()
     {
+        // A rocket left flying by Escape must not end a later rocket-mode session.
+        if (!rocketLaunched) return;
         rocketLaunched = false;
 
         if (animator != null)
@@ -519,6 +521,9 @@ public class RocketAttackAbility : MonoBehaviour
     {
         rocketModeActive = false;
         rocketLaunched = false;
+
+        SetAnimatorBoolSafe(rocketLaunchedBool, false);
+        SetAnimatorBoolSafe(rocketModeBool, false);
 
         // Unlock controller
         if (controller != null)

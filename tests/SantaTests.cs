@@ -507,7 +507,7 @@ public class SantaTests
         Tap(KeyCode.R, 2);
         Assert.True(rocket.rocketModeActive);
         Tap(KeyCode.Escape, 2);
-        Assert.Equal((false, false, 5), (rocket.rocketModeActive, santa.IsLocked, topCam.Priority));
+        Assert.Equal((false, false, 5, false), (rocket.rocketModeActive, santa.IsLocked, topCam.Priority, (bool)Host.Parameter(anim, "RocketMode")));
     }
 
     // ---- Job 23: AimScaleTargets ----
