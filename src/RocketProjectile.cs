@@ -73,6 +73,7 @@ public class RocketProjectile : MonoBehaviour
     private bool finished = false;
 
     private float t, duration;
+    private Quaternion heading; // the rotation without the roll wobble
     private float seedA, seedB;
     private GameObject trailInstance;
 
@@ -92,6 +93,7 @@ public class RocketProjectile : MonoBehaviour
     void Start()
     {
         startPos = transform.position;
+        heading = transform.rotation;
 
         seedA = Random.Range(0f, 1000f);
         seedB = Random.Range(0f, 1000f);
@@ -182,10 +184,10 @@ public class RocketProjectile : MonoBehaviour
         if (move.sqrMagnitude > 0.000001f)
         {
             Quaternion lookRot = Quaternion.LookRotation(move.normalized, Vector3.up);
-            transform.rotation = Quaternion.Slerp(transform.rotation, lookRot, Time.deltaTime * turnSharpness);
+            heading = Quaternion.Slerp(heading, lookRot, Time.deltaTime * turnSharpness);
 
             float roll = Mathf.Sin(Time.time * rollFrequency) * rollWobbleDegrees * wobbleScale;
-            transform.rotation = transform.rotation * Quaternion.AngleAxis(roll, Vector3.forward);
+            transform.rotation = heading * Quaternion.AngleAxis(roll, Vector3.forward);
         }
 
         Vector3 step = newPos - prevPos;

@@ -478,6 +478,17 @@ public class SantaTests
         Assert.Equal((false, false, 5), (rocket.rocketModeActive, santa.IsLocked, topCam.Priority));
         Assert.Equal(Two, bones[LLeg].localScale);
         Assert.False(rocket.rocketLegObject.activeSelf || (bool)Host.Parameter(anim, "RocketMode"));
+
+        // A 3 s flight: the roll swings within rollWobbleDegrees (18) about the heading.
+        Host.Seconds(1.5f);
+        rocket.rocketPrefab.GetComponent<RocketProjectile>().flightDuration = 3f;
+        Tap(KeyCode.R, 2);
+        Tap(KeyCode.Mouse0);
+        flying = GameObject.Find("Rocket(Clone)").transform;
+        float roll = 0f;
+        for (int i = 0; i < 150; i++, Host.Step())
+            roll = Mathf.Max(roll, Mathf.Abs(flying.right.y));
+        Assert.InRange(roll, 0.1f, 0.32f);
     }
 
     [Fact]
