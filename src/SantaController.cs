@@ -572,7 +572,7 @@ public class SantaController : MonoBehaviour
         {
             targetHeight = isCrouching ? crouchHeight : standHeight;
             targetCenterY = targetHeight / 2f;
-            controller.stepOffset = normalStepOffsetCached;
+            controller.stepOffset = normalStepOffset;
         }
 
         float lerpSpeed = Time.deltaTime * (noLegs ? capsuleLerpSpeed : crouchLerpSpeed);
@@ -678,7 +678,8 @@ public class SantaController : MonoBehaviour
         Vector3 origin = firePoint != null ? firePoint.position : transform.position;
 
         Vector3 dir;
-        if (aimTarget != null)
+        // The aim target only follows the aim, so a first-person shot without it uses the look.
+        if (aimTarget != null && (isAiming || !isFirstPerson))
         {
             dir = (aimTarget.position - origin).normalized;
         }

@@ -193,7 +193,7 @@ public class SantaTests
     [Fact]
     public void SantaMovesCrouchesJumpsAndSwitchesCameras()
     {
-        Scene(All);
+        Scene(All, () => (santa.bulletPrefab, santa.fpLookPivot) = (BulletPrefab(), santa.aimPivot));
         Host.Step();
         Assert.Equal((20, 10, 0), (freeLook.Priority, aimCam.Priority, fpCam.Priority));
         Assert.Equal(3.05f, Walk(1f), 2);
@@ -225,6 +225,8 @@ public class SantaTests
         Host.MoveMouse(100f, 0f);
         Host.Step();
         Assert.Equal(130f, santa.transform.eulerAngles.y, 1);
+        Shoot(); // along the look, not at the aim target left from third person
+        Close(Quaternion.Euler(0f, 130f, 0f) * new Vector3(0f, 0f, 60f), GameObject.Find("Bullet(Clone)").GetComponent<Rigidbody>().linearVelocity, 0.5f);
         Tap(KeyCode.Tab);
         Assert.Equal((20, 10, 0, CursorLockMode.None), (freeLook.Priority, aimCam.Priority, fpCam.Priority, Cursor.lockState));
     }
