@@ -25,6 +25,7 @@ public class GameInfoUI : MonoBehaviour
     public SantaController playerController;
 
     private bool isOpen;
+    private float resumeTimeScale = 1f; // 0 when a win or lose screen had paused the game
 
     void Awake()
     {
@@ -71,6 +72,7 @@ public class GameInfoUI : MonoBehaviour
     public void Open()
     {
         isOpen = true;
+        resumeTimeScale = Time.timeScale;
 
         if (infoPanel != null)
             infoPanel.SetActive(true);
@@ -96,9 +98,9 @@ public class GameInfoUI : MonoBehaviour
             infoPanel.SetActive(false);
 
         if (pauseWhileOpen)
-            Time.timeScale = 1f;
+            Time.timeScale = resumeTimeScale;
 
-        if (manageCursor)
+        if (manageCursor && resumeTimeScale > 0f)
         {
             Cursor.lockState = CursorLockMode.Locked;
             Cursor.visible = false;

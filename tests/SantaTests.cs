@@ -552,8 +552,9 @@ public class SantaTests
     {
         GameObject panel = null;
         Button close = null, restart = null;
-        Scene(All, () =>
+        Scene(new[] { LHand, RHand, LLeg, RLeg }, () =>
         {
+            new GameObject("GameManager").AddComponent<SantaGameManager>().winPanel = new GameObject("Win");
             panel = new GameObject("InfoPanel");
             var ui = new GameObject("InfoUI").AddComponent<GameInfoUI>();
             ui.infoPanel = panel;
@@ -583,6 +584,13 @@ public class SantaTests
         Assert.True(old == null);
         Host.Step();
         IsOpen(true);
+
+        // Opened and closed over the win screen, the game stays paused with a free cursor.
+        Tap(KeyCode.Escape);
+        parts.Collect(Head);
+        Tap(KeyCode.Escape);
+        Tap(KeyCode.Escape);
+        Assert.Equal((false, 0f, CursorLockMode.None, false), (panel.activeSelf, Time.timeScale, Cursor.lockState, santa.IsLocked));
     }
 
     // ---- Job 26: DestructibleOnBulletHit ----
