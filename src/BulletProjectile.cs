@@ -56,6 +56,8 @@ public class BulletProjectile : MonoBehaviour
 
     private void HandleHit(Collider col, Vector3 point, Vector3 normal)
     {
+        if (((1 << col.gameObject.layer) & hitMask.value) == 0) return;
+
         // damage logic
         LayerMask dm = (damageMask.value != 0) ? damageMask : hitMask;
         if (((1 << col.gameObject.layer) & dm.value) != 0)
