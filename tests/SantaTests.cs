@@ -193,7 +193,7 @@ public class SantaTests
     [Fact]
     public void SantaMovesCrouchesJumpsAndSwitchesCameras()
     {
-        Scene(All);
+        Scene(All, () => (santa.bulletPrefab, santa.fpLookPivot) = (BulletPrefab(), santa.aimPivot));
         Host.Step();
         Assert.Equal((20, 10, 0), (freeLook.Priority, aimCam.Priority, fpCam.Priority));
         Assert.Equal(3.05f, Walk(1f), 2);
@@ -225,6 +225,8 @@ public class SantaTests
         Host.MoveMouse(100f, 0f);
         Host.Step();
         Assert.Equal(130f, santa.transform.eulerAngles.y, 1);
+        Shoot(); // along the look, not at the aim target left from third person
+        Close(Quaternion.Euler(0f, 130f, 0f) * new Vector3(0f, 0f, 60f), GameObject.Find("Bullet(Clone)").GetComponent<Rigidbody>().linearVelocity, 0.5f);
         Tap(KeyCode.Tab);
         Assert.Equal((20, 10, 0, CursorLockMode.None), (freeLook.Priority, aimCam.Priority, fpCam.Priority, Cursor.lockState));
     }
@@ -478,6 +480,17 @@ public class SantaTests
         Assert.Equal((false, false, 5), (rocket.rocketModeActive, santa.IsLocked, topCam.Priority));
         Assert.Equal(Two, bones[LLeg].localScale);
         Assert.False(rocket.rocketLegObject.activeSelf || (bool)Host.Parameter(anim, "RocketMode"));
+
+        // A 3 s flight: the roll swings within rollWobbleDegrees (18) about the heading.
+        Host.Seconds(1.5f);
+        rocket.rocketPrefab.GetComponent<RocketProjectile>().flightDuration = 3f;
+        Tap(KeyCode.R, 2);
+        Tap(KeyCode.Mouse0);
+        flying = GameObject.Find("Rocket(Clone)").transform;
+        float roll = 0f;
+        for (int i = 0; i < 150; i++, Host.Step())
+            roll = Mathf.Max(roll, Mathf.Abs(flying.right.y));
+        Assert.InRange(roll, 0.1f, 0.32f);
     }
 
     [Fact]
@@ -507,7 +520,7 @@ public class SantaTests
         Tap(KeyCode.R, 2);
         Assert.True(rocket.rocketModeActive);
         Tap(KeyCode.Escape, 2);
-        Assert.Equal((false, false, 5), (rocket.rocketModeActive, santa.IsLocked, topCam.Priority));
+        Assert.Equal((false, false, 5, false), (rocket.rocketModeActive, santa.IsLocked, topCam.Priority, (bool)Host.Parameter(anim, "RocketMode")));
     }
 
     // ---- Job 23: AimScaleTargets ----
@@ -539,8 +552,9 @@ public class SantaTests
     {
         GameObject panel = null;
         Button close = null, restart = null;
-        Scene(All, () =>
+        Scene(new[] { LHand, RHand, LLeg, RLeg }, () =>
         {
+            new GameObject("GameManager").AddComponent<SantaGameManager>().winPanel = new GameObject("Win");
             panel = new GameObject("InfoPanel");
             var ui = new GameObject("InfoUI").AddComponent<GameInfoUI>();
             ui.infoPanel = panel;
@@ -570,6 +584,13 @@ public class SantaTests
         Assert.True(old == null);
         Host.Step();
         IsOpen(true);
+
+        // Opened and closed over the win screen, the game stays paused with a free cursor.
+        Tap(KeyCode.Escape);
+        parts.Collect(Head);
+        Tap(KeyCode.Escape);
+        Tap(KeyCode.Escape);
+        Assert.Equal((false, 0f, CursorLockMode.None, false), (panel.activeSelf, Time.timeScale, Cursor.lockState, santa.IsLocked));
     }
 
     // ---- Job 26: DestructibleOnBulletHit ----
