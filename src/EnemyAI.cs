@@ -100,6 +100,8 @@ public class EnemyAI : MonoBehaviour
             Vector3 randomDirection = Random.insideUnitSphere * wanderRadius + transform.position;
             if (NavMesh.SamplePosition(randomDirection, out NavMeshHit hit, wanderRadius, NavMesh.AllAreas))
             {
+                // An attack stopped the agent, so it is released for the new destination.
+                agent.isStopped = false;
                 agent.SetDestination(hit.position);
                 lastWanderTime = Time.time;
             }

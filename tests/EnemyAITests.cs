@@ -308,5 +308,11 @@ public class EnemyAITests
         Assert.Equal(1, EnemyAttacks);
         Until(() => EnemyAttacks == 2, 2f);
         Assert.InRange(Time.time, 4f, 4.05f);
+
+        // The player runs beyond chaseRange during the attack: the stopped enemy wanders again.
+        Vector3 at = enemy.transform.position;
+        player.position = new Vector3(0f, 0f, 60f);
+        Host.Seconds(3f);
+        Assert.NotEqual(at, enemy.transform.position);
     }
 }
