@@ -114,6 +114,13 @@ public class PlayerCombat : MonoBehaviour
         // Ensure final rotation is exact
         rotationTransform.rotation = desired;
 
+        // The target may have been destroyed during the turn: then fire straight.
+        if (target == null)
+        {
+            InstantiateFireball(null, fireSpawnPoint.rotation);
+            yield break;
+        }
+
         // Compute projectile spawn rotation towards the exact target center
         Vector3 toTargetSpawn = (target.position - fireSpawnPoint.position).normalized;
         Quaternion spawnRot = Quaternion.LookRotation(toTargetSpawn);
