@@ -21,7 +21,8 @@ public class PlayerStats : MonoBehaviour
     public event OnStatsChanged onHealthChanged;
     public event OnStatsChanged onManaChanged;
 
-    void Start()
+    // Awake, so the values are filled before any Start (PlayerHealthUI reads them there).
+    void Awake()
     {
         currentHealth = maxHealth;
         currentMana = maxMana;

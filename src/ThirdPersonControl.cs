@@ -93,7 +93,7 @@ public class ThirdPersonControl : MonoBehaviour
     private int currentCombo = 0;         // 🟡 Текущий шаг комбо
     private float comboTimer = 0f;        // 🟡 Таймер для сброса комбо
     private bool isAttacking = false;     // 🟡 Защита от повторных ударов
-    private int nextComboStepCounter = 1; // 1..4 для комбо, для суперудара не нужен
+    private int nextComboStepCounter = 1; // 1..5 для комбо, для суперудара не нужен
     private Queue<int> comboQueue = new Queue<int>();
 
     private const int maxCombo = 5;
@@ -260,6 +260,8 @@ public class ThirdPersonControl : MonoBehaviour
             if (comboTimer > comboResetTime)
             {
                 ResetCombo(); // авто-сброс по таймеру
+                if (animator != null)
+                    animator.SetTrigger("ToLocomotion");
             }
         }
     }
@@ -437,8 +439,9 @@ public class ThirdPersonControl : MonoBehaviour
             checkPos = transform.position + Vector3.down * (controller.height * 0.5f - controller.radius + 0.05f);
         }
 
-        // An unset mask (value 0) would match nothing, so every layer is tested instead.
-        int maskValue = (groundMask.value == 0) ? ~0 : groundMask.value;
+        // An unset mask (value 0) would match nothing, so every layer but the player's own is tested
+        // instead; the sphere at the feet would always find the player's own controller.
+        int maskValue = (groundMask.value == 0) ? ~(1 << gameObject.layer) : groundMask.value;
 
         bool isGroundedBySphere = Physics.CheckSphere(
             checkPos,
@@ -508,12 +511,11 @@ public class ThirdPersonControl : MonoBehaviour
         {
             if (isGrounded)
             {
-                // At most maxCombo presses wait in the queue, and extra presses are ignored.
-                if (comboQueue.Count < maxCombo)
+                // A combo has maxCombo steps (Attack1..Attack5); presses past the last step are
+                // ignored.
+                if (comboQueue.Count < maxCombo && nextComboStepCounter <= maxCombo)
                 {
-                    // Step numbers keep rising with each queued press until ResetCombo sets them
-                    // back to 1. The animator needs an "Attack" trigger for every step that can be
-                    // reached.
+                    // Step numbers rise with each queued press until ResetCombo sets them back to 1.
                     comboQueue.Enqueue(nextComboStepCounter);
                     Debug.Log($"Queued attack {nextComboStepCounter}");
                     nextComboStepCounter++;

@@ -81,6 +81,11 @@ public class ThirdPersonControllersss : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        input?.Dispose();
+    }
+
     void Update()
     {
         HandleGroundCheck();
@@ -131,6 +136,7 @@ public class ThirdPersonControllersss : MonoBehaviour
             if (comboTimer > comboResetTime)
             {
                 ResetCombo();
+                animator.SetTrigger("ToLocomotion");
             }
         }
     }
@@ -247,11 +253,11 @@ public class ThirdPersonControllersss : MonoBehaviour
 
     void HandleComboInput()
     {
-        if (Keyboard.current.jKey.wasPressedThisFrame)
+        if (Keyboard.current != null && Keyboard.current.jKey.wasPressedThisFrame)
         {
             if (isGrounded)
             {
-                if (comboQueue.Count < maxCombo)
+                if (comboQueue.Count < maxCombo && nextComboStepCounter <= maxCombo)
                 {
                     comboQueue.Enqueue(nextComboStepCounter);
                     Debug.Log($"Queued attack {nextComboStepCounter}");
@@ -284,7 +290,7 @@ public class ThirdPersonControllersss : MonoBehaviour
             comboTimer = 0f;
         }
 
-        if (Keyboard.current.kKey.wasPressedThisFrame && isGrounded && !isAttacking)
+        if (Keyboard.current != null && Keyboard.current.kKey.wasPressedThisFrame && isGrounded && !isAttacking)
         {
             TriggerSuperAttack();
             isAttacking = true;

@@ -197,21 +197,39 @@ public class BrawlerTests
         Tap(KeyCode.Space);
         Assert.Equal(2, Count("Jump"));
         Assert.True(control.transform.position.y > 0.1f);
+
+        // An unset ground mask: the player's own controller is no ground to jump from in the air.
+        control.groundMask = 0;
+        control.jumpCooldown = 0f;
+        Host.Seconds(0.3f);
+        Tap(KeyCode.Space);
+        Assert.Equal(2, Count("Jump"));
+        Host.Seconds(1.2f);
+        Tap(KeyCode.Space);
+        Assert.Equal(3, Count("Jump"));
     }
 
     [Fact]
     public void CombosQueueFiveAirAttacksOnceAndSuperAttacksOnlyGroundedAndIdle()
     {
         Brawler();
-        // The first press starts Attack1, five more wait, the seventh is dropped.
+        // A combo has five steps: one press during each attack chains up to Attack5, a press
+        // during Attack5 is dropped.
+        Tap(KeyCode.J);
+        for (int i = 0; i < 5; i++)
+        {
+            Tap(KeyCode.J);
+            control.EndAttack();
+        }
+        // At once: the first press starts Attack1, four more wait, the sixth and seventh are dropped.
         for (int i = 0; i < 7; i++) Tap(KeyCode.J);
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < 5; i++)
         {
             Tap(KeyCode.K); // ignored while attacking
             control.EndAttack();
         }
-        Assert.Equal(new[] { 1, 1, 1, 1, 1, 1, 0 }, Array.ConvertAll(new[] { 1, 2, 3, 4, 5, 6, 7 }, n => Count("Attack" + n)));
-        Assert.Equal((0, 1), (Count("SuperAttack"), Count("ToLocomotion")));
+        Assert.Equal(new[] { 2, 2, 2, 2, 2, 0, 0 }, Array.ConvertAll(new[] { 1, 2, 3, 4, 5, 6, 7 }, n => Count("Attack" + n)));
+        Assert.Equal((0, 2), (Count("SuperAttack"), Count("ToLocomotion")));
 
         // One air attack per airtime, re-armed on landing; no super attack in the air.
         for (int jump = 1; jump <= 2; jump++)
@@ -222,7 +240,7 @@ public class BrawlerTests
             control.EndAttack();
             Tap(KeyCode.J);
             Tap(KeyCode.K);
-            Assert.Equal((jump, 0, 1), (Count("AirAttack"), Count("SuperAttack"), Count("Attack1")));
+            Assert.Equal((jump, 0, 2), (Count("AirAttack"), Count("SuperAttack"), Count("Attack1")));
             Host.Seconds(1.5f);
         }
 
@@ -391,6 +409,13 @@ public class BrawlerTests
         Tap(KeyCode.K);
         Tap(KeyCode.J);
         Assert.Equal((1, 1), (Count("SuperAttack"), Count("Attack1")));
+
+        // The keyboard is unplugged (gamepad or touch only): Update still runs and the jump lands.
+        Tap(KeyCode.Space);
+        Host.UnplugKeyboard();
+        Host.Seconds(1.5f);
+        Assert.Equal(0f, t.position.y, 2);
+        Assert.DoesNotContain(Host.Logs, l => l.StartsWith("Exception"));
     }
 
     // ---- Job 30: ThirdPersonController and ThirdPersonControllessr ----
@@ -640,10 +665,9 @@ public class BrawlerCombatTests
             player.AddComponent<PlayerInput>();
             Host.DeclareParameters(player.AddComponent<Animator>(),
                 ("TakeHit", AnimatorControllerParameterType.Trigger), ("Die", AnimatorControllerParameterType.Trigger));
-            var stats = player.AddComponent<PlayerStats>();
-            // PlayerStats fills its values in Start, so it must start before the HUD reads them.
+            // The HUD starts first and still reads the filled values.
             hud = new GameObject("HUD").AddComponent<PlayerHealthUI>();
-            hud.stats = stats;
+            hud.stats = player.AddComponent<PlayerStats>();
             hud.healthSlider = NewSlider("Health");
             hud.manaSlider = NewSlider("Mana");
         });

@@ -10,8 +10,9 @@ namespace UnityEngine.InputSystem
     {
         Keyboard() { }
 
-        // One keyboard is always attached.
-        public static Keyboard current { get; } = new Keyboard();
+        // One keyboard is attached unless the host unplugged it (then null, as in a gamepad run).
+        public static Keyboard current => InputState.keyboardUnplugged ? null : attached;
+        static readonly Keyboard attached = new Keyboard();
 
         public KeyControl aKey { get; } = new KeyControl(KeyCode.A);
         public KeyControl dKey { get; } = new KeyControl(KeyCode.D);

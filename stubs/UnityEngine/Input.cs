@@ -34,6 +34,7 @@ namespace UnityEngine
         internal static Vector2 mouseDelta;
         internal static Vector2 scroll;
         internal static Vector2 pendingScroll;
+        internal static bool keyboardUnplugged;
 
         internal static bool Held(KeyCode k) => held.Contains(k);
         internal static bool Down(KeyCode k) => down.Contains(k);
@@ -78,6 +79,7 @@ namespace UnityEngine
             held.Clear(); down.Clear(); up.Clear();
             thisFrame.Clear(); nextFrame.Clear(); smoothed.Clear();
             mousePosition = lastMousePosition = mouseDelta = scroll = pendingScroll = Vector2.zero;
+            keyboardUnplugged = false;
         }
 
         internal static float Smoothed(string axis) => smoothed.TryGetValue(axis, out float v) ? v : 0f;

@@ -74,6 +74,9 @@ namespace UnityStandIn
             foreach (var k in keys) InputState.Queue(k, true, true);
         }
 
+        // No keyboard from now until the next reset: Keyboard.current is null.
+        public static void UnplugKeyboard() => InputState.keyboardUnplugged = true;
+
         public static void MouseTo(float x, float y) => InputState.mousePosition = new Vector2(x, y);
 
         public static void MoveMouse(float dx, float dy) => InputState.mousePosition = new Vector2(InputState.mousePosition.x + dx, InputState.mousePosition.y + dy);
