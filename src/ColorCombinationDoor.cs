@@ -156,6 +156,14 @@ public class ColorCombinationDoor : MonoBehaviour
             if (doors[i] != null && doors[i].openDelay > maxDelay) maxDelay = doors[i].openDelay;
         }
 
+        // старт с текущей ориентации каждой створки: уже открытая дверь не захлопывается
+        var fromRot = new Quaternion[doors.Length];
+        for (int i = 0; i < doors.Length; i++)
+        {
+            if (doors[i] != null && doors[i].target != null)
+                fromRot[i] = (doors[i].space == RotationSpaceMode.Local) ? doors[i].target.localRotation : doors[i].target.rotation;
+        }
+
         float elapsed = 0f;
         float duration = Mathf.Max(0.0001f, 1f / Mathf.Max(0.01f, openSpeed));
         float totalTime = maxDelay + duration;
@@ -171,7 +179,7 @@ public class ColorCombinationDoor : MonoBehaviour
 
                 // local показывает, как далеко мы вошли в duration после локальной задержки
                 float local = Mathf.Clamp01((elapsed - Mathf.Max(0f, d.openDelay)) / duration);
-                Quaternion newRot = Quaternion.Slerp(d.closedRot, d.openRot, local);
+                Quaternion newRot = Quaternion.Slerp(fromRot[i], d.openRot, local);
 
                 if (d.space == RotationSpaceMode.Local)
                     d.target.localRotation = newRot;

@@ -156,9 +156,13 @@ public class ColorDial : MonoBehaviour
     private void PlayFeedbackAnim()
     {
         // чтобы откат был корректным даже если кнопка двигалась
-        baseLocalPos = transform.localPosition;
-        baseLocalScale = transform.localScale;
-        baseLocalRot = transform.localRotation;
+        // (но не во время анимации: её поза — не исходная)
+        if (animRoutine == null)
+        {
+            baseLocalPos = transform.localPosition;
+            baseLocalScale = transform.localScale;
+            baseLocalRot = transform.localRotation;
+        }
 
         if (animRoutine != null) StopCoroutine(animRoutine);
         animRoutine = StartCoroutine(CoFeedback());

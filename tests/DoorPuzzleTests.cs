@@ -135,8 +135,8 @@ public class DoorPuzzleTests
         Host.Seconds(1.5f);
         Assert.Equal(0f, Yaw(rightDoor), 1);
 
-        // Once open, turning a dial round to the solution again: locked doors stay open,
-        // unlocked ones run their opening again from closed.
+        // Once open, turning a dial round to the solution again leaves the door open, locked or
+        // not; quick presses leave the dial where it stood.
         foreach (bool locked in new[] { true, false })
         {
             DialRoom(new[] { 1, 0, 0 }, locked);
@@ -151,8 +151,11 @@ public class DoorPuzzleTests
                 least = Mathf.Min(least, Yaw(rightDoor));
             }
             Assert.Equal(Color.green, Shown(dials[0]));
-            Assert.InRange(least, locked ? 90f : 0f, locked ? 90f : 5f);
+            Assert.Equal(90f, least, 1);
             Assert.Equal(90f, Yaw(rightDoor), 1);
+            Assert.Equal(new Vector3(0f, 1f, 0f), dials[0].transform.localPosition);
+            Assert.Equal(Vector3.one, dials[0].transform.localScale);
+            Assert.Equal(0f, Yaw(dials[0]), 1);
         }
     }
 
