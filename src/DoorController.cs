@@ -34,6 +34,7 @@ public class DoorController : MonoBehaviour
     public bool allowToggle = false;
 
     private bool isOpen = false;
+    private float currentT = 0f; // текущая поза: 0 = закрыта, 1 = открыта
     private Coroutine animRoutine;
 
     private void Reset()
@@ -86,12 +87,13 @@ public class DoorController : MonoBehaviour
         if (animRoutine != null)
             StopCoroutine(animRoutine);
 
+        isOpen = open;
         animRoutine = StartCoroutine(AnimateDoor(open));
     }
 
     private IEnumerator AnimateDoor(bool open)
     {
-        float startT = isOpen ? 1f : 0f;
+        float startT = currentT; // с того места, где дверь сейчас (даже посреди анимации)
         float endT   = open  ? 1f : 0f;
 
         float elapsed = 0f;
@@ -111,12 +113,12 @@ public class DoorController : MonoBehaviour
 
         // Гарантируем финальное значение
         ApplyInstant(endT);
-        isOpen = open;
         animRoutine = null;
     }
 
     private void ApplyInstant(float t)
     {
+        currentT = t;
         switch (mode)
         {
             case DoorMode.RotateLocal:

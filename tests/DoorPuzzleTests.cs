@@ -489,6 +489,25 @@ public class DoorPuzzleTests
         door.Toggle();
         Host.Seconds(1.1f);
         Assert.Equal(90f, Yaw(door), 1);
+
+        // Called again mid-swing, the door goes on from where it stands: Open keeps opening,
+        // Toggle turns it back.
+        foreach (bool toggle in new[] { false, true })
+        {
+            door = Door(DoorController.DoorMode.RotateLocal, allowToggle: toggle);
+            door.Open();
+            Host.Seconds(0.5f);
+            float last = Yaw(door), jump = 0f;
+            if (toggle) door.Toggle(); else door.Open();
+            for (int i = 0; i < 66; i++)
+            {
+                Host.Step();
+                jump = Mathf.Max(jump, Mathf.Abs(Yaw(door) - last));
+                last = Yaw(door);
+            }
+            Assert.InRange(jump, 0f, 3f);
+            Assert.Equal(toggle ? 0f : 90f, Yaw(door), 1);
+        }
     }
 
     // ---- Job 8: DoorCameraInteraction ----
