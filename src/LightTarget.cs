@@ -58,6 +58,11 @@ public class LightTarget : MonoBehaviour
                 // сброс, если луч ушёл
                 litTimer = 0f;
             }
+            else
+            {
+                // без stayActivated цель гаснет, когда луч ушёл
+                ResetActivation();
+            }
         }
 
         // сбрасываем флаг до следующего кадра

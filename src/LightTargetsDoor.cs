@@ -61,12 +61,13 @@ public class LightTargetsDoor : MonoBehaviour
     {
         isAnimating = true;
         isOpen = true;
+        Quaternion fromRotation = doorMesh.rotation; // уже открытая дверь не захлопывается
 
         float t = 0f;
         while (t < 1f)
         {
             t += Time.deltaTime * openSpeed;
-            doorMesh.rotation = Quaternion.Slerp(closedRotation, openRotation, t);
+            doorMesh.rotation = Quaternion.Slerp(fromRotation, openRotation, t);
             yield return null;
         }
 

@@ -396,6 +396,31 @@ public class DoorPuzzleTests
         Assert.True(lightPlayer.enabled);
     }
 
+    [Fact]
+    public void LightDoorThatKeepsCheckingStaysOpenAndTargetsNeedNotStayActivated()
+    {
+        LightRoom();
+        Host.Set(targets[1], "stayActivated", false);
+        lightDoor.GetComponent<LightTargetsDoor>().stopCheckingAfterOpen = false;
+        Tap(KeyCode.E);
+        Turn(KeyCode.D, 30);
+        Host.Seconds(0.6f);
+        Turn(KeyCode.A, 60);
+        Host.Seconds(1.2f);
+        float least = 360f;
+        for (int i = 0; i < 60; i++)
+        {
+            Host.Step();
+            least = Mathf.Min(least, lightDoor.eulerAngles.y);
+        }
+        Assert.Equal(90f, least, 1);
+
+        Turn(KeyCode.D, 30); // the beam leaves target 1
+        Assert.Equal(Color.gray, Shown(targets[1]));
+        Assert.Equal(Color.yellow, Shown(targets[0]));
+        Assert.Equal(90f, lightDoor.eulerAngles.y, 1);
+    }
+
     // ---- Job 6: DoorInteractor with PlayerInteractor ----
 
     // The player's camera at (0, 1.5, 0) looks at a door 2 m ahead.
