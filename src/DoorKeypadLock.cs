@@ -102,13 +102,14 @@ public class DoorKeypadLock : MonoBehaviour
 
         yield return new WaitForSeconds(0.4f);
 
-        // Анимация открытия двери
+        // Анимация открытия двери (с текущего положения: уже открытая дверь не захлопывается)
         float t = 0f;
+        Quaternion fromRotation = doorMesh.rotation;
 
         while (t < 1f)
         {
             t += Time.deltaTime * openSpeed;
-            doorMesh.rotation = Quaternion.Slerp(closedRotation, openRotation, t);
+            doorMesh.rotation = Quaternion.Slerp(fromRotation, openRotation, t);
             yield return null;
         }
 
