@@ -143,9 +143,10 @@ public class DoorPasswordLock : MonoBehaviour
     {
         _ = currentInput; // не показываем введённый код
         SetDisplay("WRONG");
+        currentInput = ""; // цифры, набранные во время паузы, — уже новый код
         yield return new WaitForSeconds(1f);
-        currentInput = "";
-        SetDisplay(inputPlaceholder);
+        if (enteringCode)
+            UpdateDisplayWithMask();
     }
 
     private void SetDisplay(string text)
