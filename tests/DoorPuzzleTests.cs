@@ -135,8 +135,8 @@ public class DoorPuzzleTests
         Host.Seconds(1.5f);
         Assert.Equal(0f, Yaw(rightDoor), 1);
 
-        // Once open, turning a dial round to the solution again: locked doors stay open,
-        // unlocked ones run their opening again from closed.
+        // Once open, turning a dial round to the solution again leaves the door open, locked or
+        // not; quick presses leave the dial where it stood.
         foreach (bool locked in new[] { true, false })
         {
             DialRoom(new[] { 1, 0, 0 }, locked);
@@ -151,8 +151,11 @@ public class DoorPuzzleTests
                 least = Mathf.Min(least, Yaw(rightDoor));
             }
             Assert.Equal(Color.green, Shown(dials[0]));
-            Assert.InRange(least, locked ? 90f : 0f, locked ? 90f : 5f);
+            Assert.Equal(90f, least, 1);
             Assert.Equal(90f, Yaw(rightDoor), 1);
+            Assert.Equal(new Vector3(0f, 1f, 0f), dials[0].transform.localPosition);
+            Assert.Equal(Vector3.one, dials[0].transform.localScale);
+            Assert.Equal(0f, Yaw(dials[0]), 1);
         }
     }
 
@@ -393,6 +396,31 @@ public class DoorPuzzleTests
         Assert.True(lightPlayer.enabled);
     }
 
+    [Fact]
+    public void LightDoorThatKeepsCheckingStaysOpenAndTargetsNeedNotStayActivated()
+    {
+        LightRoom();
+        Host.Set(targets[1], "stayActivated", false);
+        lightDoor.GetComponent<LightTargetsDoor>().stopCheckingAfterOpen = false;
+        Tap(KeyCode.E);
+        Turn(KeyCode.D, 30);
+        Host.Seconds(0.6f);
+        Turn(KeyCode.A, 60);
+        Host.Seconds(1.2f);
+        float least = 360f;
+        for (int i = 0; i < 60; i++)
+        {
+            Host.Step();
+            least = Mathf.Min(least, lightDoor.eulerAngles.y);
+        }
+        Assert.Equal(90f, least, 1);
+
+        Turn(KeyCode.D, 30); // the beam leaves target 1
+        Assert.Equal(Color.gray, Shown(targets[1]));
+        Assert.Equal(Color.yellow, Shown(targets[0]));
+        Assert.Equal(90f, lightDoor.eulerAngles.y, 1);
+    }
+
     // ---- Job 6: DoorInteractor with PlayerInteractor ----
 
     // The player's camera at (0, 1.5, 0) looks at a door 2 m ahead.
@@ -486,6 +514,25 @@ public class DoorPuzzleTests
         door.Toggle();
         Host.Seconds(1.1f);
         Assert.Equal(90f, Yaw(door), 1);
+
+        // Called again mid-swing, the door goes on from where it stands: Open keeps opening,
+        // Toggle turns it back.
+        foreach (bool toggle in new[] { false, true })
+        {
+            door = Door(DoorController.DoorMode.RotateLocal, allowToggle: toggle);
+            door.Open();
+            Host.Seconds(0.5f);
+            float last = Yaw(door), jump = 0f;
+            if (toggle) door.Toggle(); else door.Open();
+            for (int i = 0; i < 66; i++)
+            {
+                Host.Step();
+                jump = Mathf.Max(jump, Mathf.Abs(Yaw(door) - last));
+                last = Yaw(door);
+            }
+            Assert.InRange(jump, 0f, 3f);
+            Assert.Equal(toggle ? 0f : 90f, Yaw(door), 1);
+        }
     }
 
     // ---- Job 8: DoorCameraInteraction ----
