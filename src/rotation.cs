@@ -9,8 +9,9 @@ public class rotation : MonoBehaviour
 
 	void OnEnable()
 	{
-		// Call enable to turn it on
-		InvokeRepeating("rotate", 0, 0.0167f);
+		// Call enable to turn it on (unless clickOn already started it while disabled)
+		if (!IsInvoking("rotate"))
+			InvokeRepeating("rotate", 0, 0.0167f);
 	}
 
 	void OnDisable()
@@ -21,8 +22,9 @@ public class rotation : MonoBehaviour
 
 	public void clickOn()
     {
-		// Call enable to turn it on
-		InvokeRepeating("rotate", 0, 0.0167f);
+		// Call enable to turn it on (once: while it already turns a second repeat would double the speed)
+		if (!IsInvoking("rotate"))
+			InvokeRepeating("rotate", 0, 0.0167f);
 	}
 
 	public void clickOff()

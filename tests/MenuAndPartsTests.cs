@@ -335,9 +335,14 @@ public class MenuAndPartsTests
         Host.Frames(5, tick);
         Assert.Equal(30f, spinner.transform.localEulerAngles.y, 3);
 
+        // Clicked on while already turning, it still turns once a tick.
+        spinner.clickOn();
+        Host.Frames(5, tick);
+        Assert.Equal(40f, spinner.transform.localEulerAngles.y, 3);
+
         spinner.enabled = false;
         Host.Frames(5, tick);
-        Assert.Equal(30f, spinner.transform.localEulerAngles.y, 3);
+        Assert.Equal(40f, spinner.transform.localEulerAngles.y, 3);
     }
 
     [Fact]
