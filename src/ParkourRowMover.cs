@@ -80,6 +80,7 @@ public class ParkourRowMover : MonoBehaviour
 
     // Внутренние данные
     private Vector3[] basePositions;
+    private Vector3[] lastPositions; // где платформы стояли при Init, а затем — куда их поставил Update
     private bool initialized = false;
 
     #region Unity Lifecycle
@@ -143,8 +144,12 @@ public class ParkourRowMover : MonoBehaviour
             }
         }
 
-        // Кэшируем базовые позиции
+        // Кэшируем базовые позиции; платформа, стоящая там, где её оставило движение, сохраняет
+        // прежнюю базу (иначе смещение стало бы новой базой и ряд уползал бы при каждом Init)
+        Vector3[] oldBasePositions = basePositions;
+        Vector3[] oldLastPositions = lastPositions;
         basePositions = new Vector3[platforms.Count];
+        lastPositions = new Vector3[platforms.Count];
         for (int i = 0; i < platforms.Count; i++)
         {
             Transform t = platforms[i];
@@ -154,7 +159,9 @@ public class ParkourRowMover : MonoBehaviour
             }
             else
             {
-                basePositions[i] = useLocalSpace ? t.localPosition : t.position;
+                lastPositions[i] = useLocalSpace ? t.localPosition : t.position;
+                bool movedOnlyByUs = initialized && i < oldLastPositions.Length && lastPositions[i] == oldLastPositions[i];
+                basePositions[i] = movedOnlyByUs ? oldBasePositions[i] : lastPositions[i];
             }
         }
 
@@ -244,6 +251,7 @@ public class ParkourRowMover : MonoBehaviour
             {
                 platform.position = newPos;
             }
+            lastPositions[i] = newPos;
         }
     }
 

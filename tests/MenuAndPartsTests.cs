@@ -257,6 +257,14 @@ public class MenuAndPartsTests
             float v = Mathf.Sin(Time.time * 3f + 45f * Mathf.Deg2Rad * i) * 2f;
             AssertNear(new Vector3(1f, 2f + v, 4f * i), platforms[i].position);
         }
+
+        // Re-enabled mid-wave without auto-arrange, the platforms keep their row as the base.
+        mover.autoArrangeRow = false;
+        mover.enabled = false;
+        mover.enabled = true;
+        Host.Step();
+        for (int i = 0; i < platforms.Length; i++)
+            AssertNear(new Vector3(1f, 2f + Mathf.Sin(Time.time * 3f + 45f * Mathf.Deg2Rad * i) * 2f, 4f * i), platforms[i].position);
     }
 
     [Fact]
