@@ -58,6 +58,7 @@ public class MainMenuController : MonoBehaviour,
     private Button button;
     private Coroutine scaleRoutine;
     private bool isPressed;
+    private bool isHovered;
 
     private void Awake()
     {
@@ -77,6 +78,7 @@ public class MainMenuController : MonoBehaviour,
     {
         // Reset state each time menu shows (important when reopening)
         isPressed = false;
+        isHovered = false;
 
         if (targetTransform != null)
             targetTransform.localScale = idleScale;
@@ -114,12 +116,14 @@ public class MainMenuController : MonoBehaviour,
 
     public void OnPointerEnter(PointerEventData eventData)
     {
+        isHovered = true;
         if (isPressed) return;
         AnimateTo(hoverScale, hoverColor);
     }
 
     public void OnPointerExit(PointerEventData eventData)
     {
+        isHovered = false;
         if (isPressed) return;
         AnimateTo(idleScale, idleColor);
     }
@@ -134,10 +138,9 @@ public class MainMenuController : MonoBehaviour,
     {
         isPressed = false;
 
-        // After releasing, we go back to hover visuals if the mouse is still over the button.
-        // If the mouse already left, OnPointerExit usually happens first (depending on input path),
-        // so here we simply return to hover; Exit (if not pressed) will then set idle.
-        AnimateTo(hoverScale, hoverColor);
+        // After releasing, we go back to hover visuals if the mouse is still over the button,
+        // else to idle (an Exit while pressed was only remembered; no later Exit comes).
+        AnimateTo(isHovered ? hoverScale : idleScale, isHovered ? hoverColor : idleColor);
     }
 
     // ---- Animation ----

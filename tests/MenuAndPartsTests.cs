@@ -77,17 +77,19 @@ public class MenuAndPartsTests
         AssertNear(menu.pressedScale, rect.localScale);
         AssertColor(menu.pressedColor, text.color);
 
-        // Leaving while pressed keeps the pressed look; releasing goes back to hover, leaving to idle.
+        // Leaving while pressed keeps the pressed look; releasing outside goes back to idle, inside to hover.
         Host.PointerExit(menu.gameObject);
         Host.Seconds(0.2f);
         AssertNear(menu.pressedScale, rect.localScale);
         Host.PointerUp(menu.gameObject);
         Host.Seconds(0.2f);
-        AssertNear(menu.hoverScale, rect.localScale);
-        Host.PointerExit(menu.gameObject);
-        Host.Seconds(0.2f);
         AssertNear(menu.idleScale, rect.localScale);
         AssertColor(menu.idleColor, text.color);
+        Host.PointerEnter(menu.gameObject);
+        Host.PointerDown(menu.gameObject);
+        Host.PointerUp(menu.gameObject);
+        Host.Seconds(0.2f);
+        AssertNear(menu.hoverScale, rect.localScale);
 
         // Hidden and shown again, the menu starts idle.
         Host.PointerEnter(menu.gameObject);
