@@ -438,8 +438,9 @@ public class LevelProgress : MonoBehaviour
                 yield return new WaitForSeconds(respawnHoldDuration);
             }
 
-            // The teleport happens while the screen is fully dark, which hides the jump.
-            DoTeleport(sideIndex, true);
+            // The teleport happens while the screen is fully dark, which hides the jump; after a
+            // win during the fade the player stays on its win move.
+            if (!finished) DoTeleport(sideIndex, true);
 
             yield return ScreenFader.Instance.FadeTo(0f, respawnFadeInDuration);
         }
