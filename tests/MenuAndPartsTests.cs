@@ -77,17 +77,19 @@ public class MenuAndPartsTests
         AssertNear(menu.pressedScale, rect.localScale);
         AssertColor(menu.pressedColor, text.color);
 
-        // Leaving while pressed keeps the pressed look; releasing goes back to hover, leaving to idle.
+        // Leaving while pressed keeps the pressed look; releasing outside goes back to idle, inside to hover.
         Host.PointerExit(menu.gameObject);
         Host.Seconds(0.2f);
         AssertNear(menu.pressedScale, rect.localScale);
         Host.PointerUp(menu.gameObject);
         Host.Seconds(0.2f);
-        AssertNear(menu.hoverScale, rect.localScale);
-        Host.PointerExit(menu.gameObject);
-        Host.Seconds(0.2f);
         AssertNear(menu.idleScale, rect.localScale);
         AssertColor(menu.idleColor, text.color);
+        Host.PointerEnter(menu.gameObject);
+        Host.PointerDown(menu.gameObject);
+        Host.PointerUp(menu.gameObject);
+        Host.Seconds(0.2f);
+        AssertNear(menu.hoverScale, rect.localScale);
 
         // Hidden and shown again, the menu starts idle.
         Host.PointerEnter(menu.gameObject);
@@ -257,6 +259,14 @@ public class MenuAndPartsTests
             float v = Mathf.Sin(Time.time * 3f + 45f * Mathf.Deg2Rad * i) * 2f;
             AssertNear(new Vector3(1f, 2f + v, 4f * i), platforms[i].position);
         }
+
+        // Re-enabled mid-wave without auto-arrange, the platforms keep their row as the base.
+        mover.autoArrangeRow = false;
+        mover.enabled = false;
+        mover.enabled = true;
+        Host.Step();
+        for (int i = 0; i < platforms.Length; i++)
+            AssertNear(new Vector3(1f, 2f + Mathf.Sin(Time.time * 3f + 45f * Mathf.Deg2Rad * i) * 2f, 4f * i), platforms[i].position);
     }
 
     [Fact]
@@ -335,9 +345,14 @@ public class MenuAndPartsTests
         Host.Frames(5, tick);
         Assert.Equal(30f, spinner.transform.localEulerAngles.y, 3);
 
+        // Clicked on while already turning, it still turns once a tick.
+        spinner.clickOn();
+        Host.Frames(5, tick);
+        Assert.Equal(40f, spinner.transform.localEulerAngles.y, 3);
+
         spinner.enabled = false;
         Host.Frames(5, tick);
-        Assert.Equal(30f, spinner.transform.localEulerAngles.y, 3);
+        Assert.Equal(40f, spinner.transform.localEulerAngles.y, 3);
     }
 
     [Fact]
