@@ -206,10 +206,15 @@ public class FlappyPlayer3D : MonoBehaviour
             }
         }
 
+        // After a death or a win the player stays where the round left it: on the play line, or
+        // at the camera after the win flight.
+        if (hasStarted && !isAlive)
+            return;
+
         // Z всегда залочен, только Y свободен
         Vector3 pos = transform.position;
-        // Runs even when no round is running, so the player stays on the play line behind the
-        // panels.
+        // Also runs on the start panel and during the countdown, so the player waits on the play
+        // line behind the panels.
         pos.z = 0f;
 
         // X может быть залочен (классический Flappy) или свободен

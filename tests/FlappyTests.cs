@@ -164,6 +164,7 @@ public class FlappyTests
         Host.Seconds(0.8f);
         Assert.True(winPanel.activeSelf);
         Assert.False(overPanel.activeSelf);
+        Assert.Equal(new Vector3(0f, 0f, -10f), bird.transform.position); // stays at the camera
 
         Enter();
         Assert.True(countdown.gameObject.activeSelf);
