@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Threading.Tasks;
 using Unity.Netcode;
 using Unity.Netcode.Transports.UTP;
@@ -81,12 +82,12 @@ public class ConnectionManager_LAN_Relay : MonoBehaviour
     public void StartHost()
     {
         // Discarding the task lets a void button handler start the async path.
-        _ = StartHostAsync();
+        StartCoroutine(AfterShutdown(() => _ = StartHostAsync()));
     }
 
     public void StartClient()
     {
-        _ = StartClientAsync();
+        StartCoroutine(AfterShutdown(() => _ = StartClientAsync()));
     }
 
     public void SetLanIp(string ip) => lanHostIp = ip;
@@ -110,6 +111,18 @@ public class ConnectionManager_LAN_Relay : MonoBehaviour
     }
 
     // -------- Implementation --------
+
+    /// <summary>
+    /// A shutdown finishes at the end of the frame and a start before then fails, so a running
+    /// session is shut down and the start waits for that; with none running it starts at once.
+    /// </summary>
+    IEnumerator AfterShutdown(Action start)
+    {
+        Shutdown();
+        while (NetworkManager.Singleton != null && NetworkManager.Singleton.ShutdownInProgress)
+            yield return null;
+        start();
+    }
 
     async Task StartHostAsync()
     {

@@ -104,6 +104,12 @@ public class NetcodeTests
 
         client.HostRelay();
         Assert.StartsWith("Relay is not enabled", client.statusText.text);
+
+        client.portInput.text = (port = FreePort()).ToString();
+        client.HostLAN();
+        client.HostLAN(); // pressing Host again restarts the running host
+        StepUntil(() => Host.Logs.Count(l => l == $"[LAN] Host started on 127.0.0.1:{port}") == 2);
+        Assert.Equal(2, Host.Logs.Count(l => l == $"[LAN] Host started on 127.0.0.1:{port}"));
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 // Stand-in for Unity's Netcode for GameObjects package (not that package): the NetworkManager. It
 // runs a host or a client over a TCP socket on this machine, polled once a frame, and spawns the
-// player prefab for each connected client on every end. Written from the calls in src/.
+// player prefab for each connected client on every end. Shutdown is a request that finishes at
+// the end of the frame; a start before then fails. Written from the calls in src/.
 //
 // The host sends each client lines of ASCII text, each ending in '\n':
 //   "welcome <yourId> <ownerId> <ownerId>..."  the client's id and the players spawned so far
@@ -34,6 +35,7 @@ namespace Unity.Netcode
 
         public event Action<ulong> OnClientConnectedCallback;
         public event Action<ulong> OnClientDisconnectCallback;
+        public bool ShutdownInProgress { get; private set; }
 
         internal ulong LocalClientId;
         Socket listener;
@@ -90,7 +92,7 @@ namespace Unity.Netcode
         void OnDestroy()
         {
             if (Singleton == this) Singleton = null;
-            Shutdown();
+            ShutdownNow();
         }
 
         bool CanStart(out UnityTransport transport)
@@ -137,6 +139,12 @@ namespace Unity.Netcode
 
         public void Shutdown()
         {
+            if (listener != null || server != null) ShutdownInProgress = true;
+        }
+
+        void ShutdownNow()
+        {
+            ShutdownInProgress = false;
             listener?.Dispose();
             listener = null;
             server?.socket.Dispose();
@@ -149,6 +157,7 @@ namespace Unity.Netcode
 
         internal override void EngineUpdate()
         {
+            if (ShutdownInProgress) ShutdownNow();
             if (listener != null) PollHost();
             else if (server != null) PollClient();
         }
@@ -202,7 +211,7 @@ namespace Unity.Netcode
             }
             if (open) return;
             ulong id = LocalClientId;
-            Shutdown();
+            ShutdownNow();
             Raise(OnClientDisconnectCallback, id);
         }
 
