@@ -261,8 +261,10 @@ public class EnemyAITests
         Until(() => Host.TriggerCount(golemAnim, "Revive") == 1);
         Assert.True(agent.updateRotation && golemAnim.applyRootMotion);
 
-        // Without disarmed mode, lethal damage during an attack lock: the same once revived.
+        // Without disarmed mode, lethal damage during an attack lock: the same once revived. Santa
+        // stands 12 m ahead of the golem wherever its roaming while disarmed took it.
         golem.enableDisarmedMode = false;
+        santa.transform.position = golem.transform.position + new Vector3(0f, 0f, 12f);
         Until(() => Attacks == 2);
         golem.TakeDamage(100f);
         Until(() => Host.TriggerCount(golemAnim, "Revive") == 2);
