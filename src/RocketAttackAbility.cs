@@ -96,9 +96,9 @@ public class RocketAttackAbility : MonoBehaviour
     bool savedRootMotionValid = false;
 
     // ---------------------------
-    // Fix: Player must NOT move
+    // Player must NOT move
     // ---------------------------
-    [Header("Fix: Player should NOT move during Rocket Mode")]
+    [Header("Player should NOT move during Rocket Mode")]
     public bool freezePlayerXZDuringRocket = true;
     public bool detachFromCamRigIfParented = true;
     public bool disableAnimatorRootMotionDuringRocket = true;
@@ -108,9 +108,9 @@ public class RocketAttackAbility : MonoBehaviour
     Vector3 frozenPlayerPos;
 
     // ---------------------------
-    // Fix: Marker must stay on ground + follow camera movement + adapt height
+    // Marker must stay on ground + follow camera movement + adapt height
     // ---------------------------
-    [Header("Fix: Marker MUST stay on ground + adapt to height")]
+    [Header("Marker MUST stay on ground + adapt to height")]
     [Tooltip("Forces marker to use hit.point (ground) even if lockMarkerY is enabled.")]
     public bool forceMarkerOnGround = true;
 
@@ -122,9 +122,9 @@ public class RocketAttackAbility : MonoBehaviour
     Quaternion lastMarkerRot;
 
     // ---------------------------
-    // Fix: Rocket camera must stay perpendicular (90 degrees down)
+    // Rocket camera must stay perpendicular (90 degrees down)
     // ---------------------------
-    [Header("Fix: Top-down camera stays perpendicular + adapts to ground height")]
+    [Header("Top-down camera stays perpendicular + adapts to ground height")]
     public bool forcePerpendicularTopDown = true;
 
     [Tooltip("If true: camRig.y = groundY + camHeight (recommended). If false: camRig.y = camHeight.")]
