@@ -146,7 +146,7 @@ public class RocketAttackAbility : MonoBehaviour
         if (aimScreenCamera == null) aimScreenCamera = Camera.main;
 
         if (rocketTopDownCam != null)
-            savedRocketCamPriority = (int)rocketTopDownCam.Priority;
+            savedRocketCamPriority = rocketTopDownCam.Priority;
 
         if (rocketLegObject != null && hideRocketLegObjectWhenNotActive)
             rocketLegObject.SetActive(false);
@@ -251,7 +251,7 @@ public class RocketAttackAbility : MonoBehaviour
         // Make rocket cam active
         if (rocketTopDownCam != null)
         {
-            savedRocketCamPriority = (int)rocketTopDownCam.Priority;
+            savedRocketCamPriority = rocketTopDownCam.Priority;
             rocketTopDownCam.Priority = rocketCamPriority;
         }
 
