@@ -383,7 +383,7 @@ public class SantaController : MonoBehaviour
         // drain/regen tick based on whether we are sprinting this frame
         UpdateSprintStamina(isRunning);
 
-        float move01 = isCrouching ? crouchSpeed : (isRunning ? runSpeed : walkSpeed);
+        float baseSpeed = isCrouching ? crouchSpeed : (isRunning ? runSpeed : walkSpeed);
 
         float spd;
         if (legs <= 0)
@@ -397,7 +397,7 @@ public class SantaController : MonoBehaviour
         }
         else
         {
-            spd = move01 * partsSpeedMul;
+            spd = baseSpeed * partsSpeedMul;
         }
 
         if (inputMag01 < 0.01f) return;
