@@ -93,7 +93,7 @@ public class ObstacleSpawner3D : MonoBehaviour
         // Example: player at x -3 with offset 8 and spacing 5 gives ten obstacles at x 5, 10, 15
         // up to 50.
         float baseX = player.position.x + startOffsetX;
-        float z = player.position.z; // По просьбе: берём Z игрока
+        float z = player.position.z; // берём Z игрока
 
         // A count of zero or less spawns nothing.
         for (int i = 0; i < obstacleCount; i++)
