@@ -141,7 +141,7 @@ public class DoorPasswordLock : MonoBehaviour
 
     private IEnumerator WrongCodeFeedback()
     {
-        _ = currentInput; // не показываем введённый код
+        // не показываем введённый код
         SetDisplay("WRONG");
         currentInput = ""; // цифры, набранные во время паузы, — уже новый код
         yield return new WaitForSeconds(1f);
